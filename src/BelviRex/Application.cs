@@ -1,0 +1,3 @@
+namespace BelviRex;
+
+public enum UpdateMode { Normal, Repair }
