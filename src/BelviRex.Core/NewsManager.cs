@@ -40,7 +40,7 @@ namespace BelviRex
             var list = new List<NewsItem>();
             try
             {
-                using (var doc = JsonDocument.Parse(await _http.GetStringAsync("https://launcher.example/patches/news.json")))
+                using (var doc = JsonDocument.Parse(await _http.GetStringAsync(Config.LauncherUrl + "/patches/news.json")))
                 {
                     if (doc.RootElement.TryGetProperty("news", out var arr) && arr.ValueKind == JsonValueKind.Array)
                         foreach (var n in arr.EnumerateArray())
