@@ -86,11 +86,17 @@ namespace BelviRex
 
         private void LoadFlags()
         {
-            SetFlag(ImgEn, UsFlagB64);
-            SetFlag(ImgFr, FrFlagB64);
-            SetFlag(ImgEs, EsFlagB64);
-            SetFlag(ImgRu, RuFlagB64);
+            SetFlag(ImgEn, FlagImages.EN);
+            SetFlag(ImgFr, FlagImages.FR);
+            SetFlag(ImgEs, FlagImages.ES);
+            SetFlag(ImgRu, FlagImages.RU);
             HighlightFlag();
+        }
+
+        // logo from the extracted embedded assets
+        private void LoadLogo()
+        {
+            try { ImgLogo.Source = new BitmapImage(new Uri(Path.Combine(Assets.SfxDir, "logo.png"))); } catch { }
         }
 
         private static void SetFlag(Image img, string b64)
