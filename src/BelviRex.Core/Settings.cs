@@ -23,7 +23,7 @@ namespace BelviRex
             Load();
         }
 
-        private static string Path_() { return Config.PathIn(_wowRoot, "settings.ini"); }
+        private static string SettingsPath() { return Config.PathIn(_wowRoot, "settings.ini"); }
 
         private static void MigrateOldFiles(string wowRoot)
         {
@@ -45,7 +45,7 @@ namespace BelviRex
         {
             try
             {
-                string p = Path_();
+                string p = SettingsPath();
                 if (!File.Exists(p)) return;
                 foreach (string raw in File.ReadAllLines(p))
                 {
@@ -85,7 +85,7 @@ namespace BelviRex
                 sb.AppendLine("language=" + Language);
                 sb.AppendLine("volume=" + Volume.ToString("0.00", CultureInfo.InvariantCulture));
                 sb.AppendLine("music_on=" + (MusicOn ? "1" : "0"));
-                File.WriteAllText(Path_(), sb.ToString(), new UTF8Encoding(false)); // BOM-less
+                File.WriteAllText(SettingsPath(), sb.ToString(), new UTF8Encoding(false)); // BOM-less
             }
             catch { }
         }
