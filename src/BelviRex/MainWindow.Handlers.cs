@@ -45,23 +45,23 @@ namespace BelviRex
                 if (string.IsNullOrEmpty(Assets.SfxDir)) return;
                 // looked up inside the game folder
                 string src = Config.PathIn(_wowRoot, "mascot_run.png");
-                if (!System.IO.File.Exists(src))
+                if (!File.Exists(src))
                 {
                     // fallback: pull it from our own embedded resources
-                    using (var s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("BelviRex.Assets.mascot_run.png"))
+                    using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream("BelviRex.Assets.mascot_run.png"))
                     {
-                        if (s != null) using (var fs = System.IO.File.Create(src)) s.CopyTo(fs);
+                        if (s != null) using (var fs = File.Create(src)) s.CopyTo(fs);
                     }
                 }
-                if (!System.IO.File.Exists(src)) return;
+                if (!File.Exists(src)) return;
                 var full = new BitmapImage();
                 full.BeginInit();
                 full.CacheOption = BitmapCacheOption.OnLoad;
                 full.UriSource = new Uri(src);
                 full.EndInit();
                 int n = 10, w = full.PixelWidth / n, h = full.PixelHeight;
-                var list = new System.Collections.Generic.List<BitmapSource>();
-                for (int i = 0; i < n; i++) list.Add(new CroppedBitmap(full, new System.Windows.Int32Rect(i * w, 0, w, h)));
+                var list = new List<BitmapSource>();
+                for (int i = 0; i < n; i++) list.Add(new CroppedBitmap(full, new Int32Rect(i * w, 0, w, h)));
                 _mascotFrames = list.ToArray();
                 Mascot.Visibility = Visibility.Visible;
             }
